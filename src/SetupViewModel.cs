@@ -158,8 +158,8 @@ namespace Setup.Control.ViewModel
         {
             try
             {
-                // Throws when the path has no root or the drive is not ready; the catch leaves
-                // FreeSpace and _freeSize at their previous values.
+                // Throws when the path has no root or the drive is not ready; the catch clears
+                // FreeSpace and _freeSize so no earlier drive's space is used.
                 var drive = new DriveInfo(Path.GetPathRoot(SetupPath));
 
                 var freeSize = drive.TotalFreeSpace;
@@ -181,6 +181,8 @@ namespace Setup.Control.ViewModel
             }
             catch (Exception ex)
             {
+                _freeSize = 0;
+                FreeSpace = string.Empty;
             }
 
         }
@@ -272,10 +274,9 @@ namespace Setup.Control.ViewModel
 
 
 
-            // Uses the _freeSize cached by FreeSpaceChange; if that call threw, _freeSize keeps
-            // its last value (zero at first), which blocks the install. Equal sizes are also
-            // refused, while the warning in FreeSpaceChange only shows when free space is strictly
-            // smaller.
+            // Uses the _freeSize cached by FreeSpaceChange; if that call threw, _freeSize is zero,
+            // which blocks the install. Equal sizes are also refused, while the warning in
+            // FreeSpaceChange only shows when free space is strictly smaller.
             if (_freeSize <= ContextService.configure.Size)
             {
                 MessageBox.Show("磁盘空间不足，请重新选择安装位置", "提示");
@@ -323,10 +324,9 @@ namespace Setup.Control.ViewModel
             var path = SetupPath + "\\" + ContextService.configure.ProgramDirectoryName;
             if (Directory.Exists(path))
             {
-                // Here the busy check uses SetupPath plus ModuleName while the existence check
-                // above uses ProgramDirectoryName; both are joined with a plain backslash, not
-                // Path.Combine.
-                if (FileUtils.IsDirUsing(SetupPath + "\\" + ContextService.configure.ModuleName))
+                // The busy check covers all of SetupPath (which already ends in ModuleName), since
+                // that whole folder is deleted below.
+                if (FileUtils.IsDirUsing(SetupPath))
                 {
                     MessageBox.Show("安装目录中文件被占用，请关闭后再进行安装!", "提示");
                     return;
@@ -431,18 +431,26 @@ namespace Setup.Control.ViewModel
                 return;
             }
             KillBrowser();//杀掉浏览器进程
-            // The busy check looks at SetupPath plus ModuleName, but the delete below removes the
-            // whole SetupPath; the folder is then recreated so the install page starts from an
-            // existing, empty module folder.
+            // The busy check covers the whole SetupPath that the delete below removes; a module
+            // folder is then recreated so the install page starts from an existing, empty folder.
             var path = SetupPath + "\\" + ContextService.configure.ModuleName;
-            if (FileUtils.IsDirUsing(path))
+            if (FileUtils.IsDirUsing(SetupPath))
             {
                 MessageBox.Show("安装目录中文件被占用，请关闭后再进行安装!", "提示");
                 _checkError = true;
                 return;
             }
+            Log.ErrorCount = 0;
             FileUtils.DeleteDir(SetupPath);
             Thread.Sleep(200);
+            // DeleteDir logs an error when some file could not be deleted; stop as the install
+            // button does.
+            if (Log.ErrorCount > 0)
+            {
+                MessageBox.Show(LocalizationService.GetThemeRes("InstallErr").ToString());
+                _checkError = true;
+                return;
+            }
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
@@ -451,7 +459,8 @@ namespace Setup.Control.ViewModel
 
         void _bgCover_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (!_checkError)
+            // An exception in CheckEveCover (e.g. killing a process that has exited) is a failure too.
+            if (!_checkError && e.Error == null)
             {
                 // Back on the UI thread here; the second argument marks this as the overwrite
                 // path.
