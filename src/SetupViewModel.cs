@@ -31,7 +31,6 @@ namespace Setup.Control.ViewModel
         public bool _isEnabled = true; //安装按钮是否可以点击
         public bool _converEnabled = true;
         private bool _readAgreement = true;
-        private BackgroundWorker _worker;
         private bool _checkError = false;
         private ICommand _StartSetup;
         private ICommand _CoverSetup;
@@ -179,7 +178,7 @@ namespace Setup.Control.ViewModel
                     Visibility = Visibility.Collapsed;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 _freeSize = 0;
                 FreeSpace = string.Empty;
@@ -384,7 +383,7 @@ namespace Setup.Control.ViewModel
 
         private void KillBrowser()
         {
-            var browser = System.Diagnostics.Process.GetProcessesByName(System.IO.Path.GetFileNameWithoutExtension(_cefBrowserName));//杀掉浏览器进程
+            var browser = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(_cefBrowserName));//杀掉浏览器进程
             if (browser.Length > 0)
             {
                 foreach (var p in browser)
