@@ -29,7 +29,7 @@ namespace Setup.Control.ViewModel
         public Visibility _safeTipVisibility = Visibility.Collapsed; //安全提示语的状态
         public Visibility _checkEveVisibility = Visibility.Collapsed; //校验安装包的状态
         public bool _isEnabled = true; //安装按钮是否可以点击
-        public bool _converEnabled = true;
+        public bool _coverEnabled = true;
         private bool _readAgreement = true;
         private bool _checkError = false;
         private ICommand _StartSetup;
@@ -206,10 +206,10 @@ namespace Setup.Control.ViewModel
 
         public bool CoverEnabled
         {
-            get { return _converEnabled; }
+            get { return _coverEnabled; }
             set
             {
-                _converEnabled = value;
+                _coverEnabled = value;
                 OnPropertyChanged("CoverEnabled");
                 
             }
